@@ -38,7 +38,7 @@ namespace MineshaftUpgrades
             catch (Exception error)
             {
                 // On any load failure, patches and art are undone, leaving the game unmodified.
-                harmony?.UnpatchSelf();
+                harmony?.UnpatchAll(Id);
                 MineArt.Unload();
                 Logger.LogError(error);
             }
@@ -53,7 +53,7 @@ namespace MineshaftUpgrades
         {
             // Clearing Instance first makes CanUse refuse purchases and panels during teardown.
             Instance = null;
-            harmony?.UnpatchSelf();
+            harmony?.UnpatchAll(Id);
             OozeProduction.Clear();
             MineArt.Unload();
         }

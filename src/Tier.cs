@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 namespace MineshaftUpgrades
 {
-    enum Site { None, Stone, Gold, Ooze }
-
     // One upgrade ladder: what the next level costs, how fast this level
     // mines, how big this level's morning bonus is, and the state saved
     // between days.
