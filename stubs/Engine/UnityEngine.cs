@@ -299,12 +299,9 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite();
         }
     }
 
@@ -320,7 +317,6 @@ namespace UnityEngine
         public int height { get; internal set; }
         public FilterMode filterMode { get; set; }
         public TextureWrapMode wrapMode { get; set; }
-        internal byte[] pixels;
     }
 
     public static class ImageConversion
@@ -341,7 +337,6 @@ namespace UnityEngine
 
             texture.width = image.Width;
             texture.height = image.Height;
-            texture.pixels = image.Data;
             return true;
         }
     }
@@ -391,10 +386,7 @@ namespace UnityEngine
         public static Color red => new Color(1, 0, 0, 1);
     }
 
-    public class RectOffset
-    {
-        public int left, right, top, bottom;
-    }
+    public class RectOffset { }
 
     public enum TextureFormat { RGBA32 }
     public enum FilterMode { Point }
