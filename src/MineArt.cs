@@ -28,7 +28,7 @@ namespace MineshaftUpgrades
 
             foreach (Site site in sites)
             {
-                for (int level = 2; level <= 4; level++)
+                for (int level = 2; level <= Tier.MaxLevel; level++)
                 {
                     // Ooze sheets hold 2 cels and stone and gold sheets hold 8, each 32×32. An
                     // 8-cel sheet is therefore 256×32.

@@ -80,14 +80,14 @@ namespace MineshaftUpgrades
             Tier state = Mines.State(mine).Tier;
             // Every button captures the rank shown now, never a rank read after a click.
             int quoted = state.Level;
-            // Level 4 is the top rank. At that rank only Cancel is offered.
-            string current = "Level " + quoted + "/" + 4;
+            // At the top rank only Cancel is offered.
+            string current = "Level " + quoted + "/" + Tier.MaxLevel;
             string benefit = Benefit(mine, quoted);
             Button cancel = panel.transform.Find("Buttons/Cancel")
                 .GetComponent<Button>();
             panel.SetCancel("", () => OverlayManager.Instance.Cancel(true));
 
-            if (quoted == 4)
+            if (quoted == Tier.MaxLevel)
             {
                 panel.SetMessage("<color=#FFF0D4>" + current +
                                  " (Max level)\n" + benefit + "</color>");

@@ -124,8 +124,8 @@ namespace MineshaftUpgrades
 
         internal static bool TryPurchase(BuildingVein mine, int quotedLevel)
         {
-            // Only ranks 1 to 3 can be bought from, since 4 is the top.
-            if (!CanUse(mine) || quotedLevel < 1 || quotedLevel >= 4 ||
+            // Only ranks below the top one can be bought from.
+            if (!CanUse(mine) || quotedLevel < 1 || quotedLevel >= Tier.MaxLevel ||
                 ResourceManager.Instance == null)
             {
                 return false;
