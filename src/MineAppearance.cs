@@ -10,7 +10,7 @@ namespace MineshaftUpgrades
     /// </summary>
     public sealed class MineAppearance : MonoBehaviour
     {
-        SpriteRenderer source;
+        SpriteRenderer mineRenderer;
         SpriteRenderer poolWheel;
 
         BuildingAnimator worker;
@@ -30,10 +30,10 @@ namespace MineshaftUpgrades
         {
             // Changes made to the old renderer and wheel are undone first, so a replaced renderer
             // never keeps an upgrade frame or a raised order.
-            if (source != target || poolWheel != wheel)
+            if (mineRenderer != target || poolWheel != wheel)
             {
                 Restore();
-                source = target;
+                mineRenderer = target;
                 poolWheel = wheel;
             }
 
@@ -41,7 +41,7 @@ namespace MineshaftUpgrades
             // raised would add another step on every call.
             if (frames == null && poolWheel != null)
             {
-                nativeOrder = source.sortingOrder;
+                nativeOrder = mineRenderer.sortingOrder;
                 wheelOrder = poolWheel.sortingOrder;
             }
 
@@ -59,7 +59,7 @@ namespace MineshaftUpgrades
 
         void LateUpdate()
         {
-            if (source == null || frames == null)
+            if (mineRenderer == null || frames == null)
             {
                 return;
             }
@@ -68,9 +68,9 @@ namespace MineshaftUpgrades
             {
                 // Both renderers are kept one step above their captured orders. Restore lowers an
                 // order only if it still holds that raised value.
-                if (source.sortingOrder != nativeOrder + 1)
+                if (mineRenderer.sortingOrder != nativeOrder + 1)
                 {
-                    source.sortingOrder = nativeOrder + 1;
+                    mineRenderer.sortingOrder = nativeOrder + 1;
                 }
 
                 if (poolWheel.sortingOrder != wheelOrder + 1)
@@ -81,9 +81,9 @@ namespace MineshaftUpgrades
 
             // Any sprite other than the frame set here came from the game, so it is kept as the
             // frame Restore hands back.
-            if (source.sprite != displayedFrame || displayedFrame == null)
+            if (mineRenderer.sprite != displayedFrame || displayedFrame == null)
             {
-                nativeFrame = source.sprite;
+                nativeFrame = mineRenderer.sprite;
             }
 
             int index = 0;
@@ -109,9 +109,9 @@ namespace MineshaftUpgrades
 
             displayedFrame = frames[index];
 
-            if (source.sprite != displayedFrame)
+            if (mineRenderer.sprite != displayedFrame)
             {
-                source.sprite = displayedFrame;
+                mineRenderer.sprite = displayedFrame;
             }
         }
 
@@ -119,18 +119,18 @@ namespace MineshaftUpgrades
         {
             // The native frame goes back only if the renderer still shows this component's frame.
             // A sprite the game set in the meantime is left alone.
-            if (source != null &&
+            if (mineRenderer != null &&
                 displayedFrame != null &&
-                source.sprite == displayedFrame)
+                mineRenderer.sprite == displayedFrame)
             {
-                source.sprite = nativeFrame;
+                mineRenderer.sprite = nativeFrame;
             }
 
             if (frames != null && poolWheel != null)
             {
-                if (source != null && source.sortingOrder == nativeOrder + 1)
+                if (mineRenderer != null && mineRenderer.sortingOrder == nativeOrder + 1)
                 {
-                    source.sortingOrder = nativeOrder;
+                    mineRenderer.sortingOrder = nativeOrder;
                 }
 
                 if (poolWheel.sortingOrder == wheelOrder + 1)

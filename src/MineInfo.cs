@@ -77,9 +77,9 @@ namespace MineshaftUpgrades
 
         static void DrawTier(UIOverlayMessage panel, BuildingVein mine)
         {
-            Tier state = Mines.State(mine).Tier;
+            Tier tier = Mines.State(mine).Tier;
             // Every button captures the rank shown now, never a rank read after a click.
-            int quoted = state.Level;
+            int quoted = tier.Level;
             // At the top rank only Cancel is offered.
             string current = "Level " + quoted + "/" + Tier.MaxLevel;
             string benefit = Benefit(mine, quoted);
@@ -99,7 +99,7 @@ namespace MineshaftUpgrades
             int next = Tier.Price(quoted);
             string coin = ResourceManager.Instance.GetResourcesTitle(Mines.Currency, 0);
             // Spendable counts at most the level-3 price in packets.
-            bool affordable = state.CanBuy(quoted, Mines.Spendable());
+            bool affordable = tier.CanBuy(quoted, Mines.Spendable());
             string shortage = affordable ? "" : "\nNot enough " + coin;
             panel.SetMessage("<color=#FFF0D4>" + current +
                              "\n" + benefit +

@@ -60,8 +60,8 @@ namespace MineshaftUpgrades
             Tier tier = Mines.State(__instance).Tier;
             // Free Mushroom space is passed in so the bonus the tier hands out is bounded by what
             // storage can hold.
-            int capacity = storage.SpaceForResource(ResourceType.Mushrooms, false);
-            int pending = tier.ClaimMorningBonus(obj, capacity);
+            int space = storage.SpaceForResource(ResourceType.Mushrooms, false);
+            int pending = tier.ClaimMorningBonus(obj, space);
 
             for (int count = 0; count < pending; count++)
             {

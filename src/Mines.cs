@@ -218,22 +218,22 @@ namespace MineshaftUpgrades
 
             foreach (ResourcePacket packet in packets)
             {
-                ResourcePacket natural =
+                ResourcePacket taken =
                     storage.TakeResourcePacket(packet.GetIdentifier(), false);
 
                 // A packet that can no longer be taken means storage changed since collection.
                 // Everything taken so far is put back and nothing is charged.
-                if (natural == null)
+                if (taken == null)
                 {
-                    foreach (ResourcePacket mark in removed)
+                    foreach (ResourcePacket earlier in removed)
                     {
-                        storage.AddResourcePacket(mark, false);
+                        storage.AddResourcePacket(earlier, false);
                     }
 
                     return false;
                 }
 
-                removed.Add(natural);
+                removed.Add(taken);
             }
 
             return true;
