@@ -23,7 +23,7 @@ namespace MineshaftUpgrades
 
         internal static void Load()
         {
-            System.Reflection.Assembly assembly = typeof(MineArt).Assembly;
+            Assembly assembly = typeof(MineArt).Assembly;
             Site[] sites = { Site.Stone, Site.Gold, Site.Ooze };
 
             foreach (Site site in sites)
