@@ -45,7 +45,7 @@ namespace MineshaftUpgrades
                 wheelOrder = poolWheel.sortingOrder;
             }
 
-            // Restart the idle wink or courier cycle for a new upgrade or worker.
+            // Restart the frame cycle for a new upgrade or worker.
             if (frames != sprites || worker != animator)
             {
                 workStarted = null;
@@ -102,7 +102,7 @@ namespace MineshaftUpgrades
             }
             else
             {
-                // With no active worker the first frame shows, and the next active spell starts
+                // With no active worker the first frame shows, and the worker's next start begins
                 // the cycle again.
                 workStarted = null;
             }

@@ -39,7 +39,7 @@ namespace MineshaftUpgrades
             return TimeReductions[level - 1];
         }
 
-        // Extra samples per morning once this level is owned.
+        // Extra packets per morning once this level is owned.
         internal static int Bonus(int level)
         {
             return level - 1;
@@ -75,7 +75,7 @@ namespace MineshaftUpgrades
         }
 
         // The morning bonus: nothing at the lowest level, otherwise the
-        // level's extra picks once per dated morning, capped by the space.
+        // level's extra packets once per day, capped by the space.
         internal int ClaimMorningBonus(int day, int space)
         {
             if (day <= lastBonusMorning || Level == 1)
